@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using solvavo.Models;
-using solvavo.ViewModels;
 using SQLite;
 
 namespace solvavo.Views

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using solvavo.Models;
 using Xamarin.Forms;
 using SQLite;
-using solvavo.Controllers;
 using Xamarin.KeyboardHelper;
 
 namespace solvavo.Views
