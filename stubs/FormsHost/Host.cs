@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using System.Threading.Tasks;
 using Plugin.BluetoothClassic;
 using Plugin.BluetoothClassic.Abstractions;
 using solvavo;
@@ -45,7 +46,19 @@ namespace FormsHost
                 App.DescendantAdded += (s, e) => { if (e.Element is Page p) p.IsPlatformEnabled = true; };
                 App.MainPage.IsPlatformEnabled = true;
                 Strona.IsPlatformEnabled = true;
+                // As the renderers do, a push or pop ends on the main thread after the call.
+                var nawigacja = (INavigationPageController)App.MainPage;
+                nawigacja.PushRequested += Przejscie;
+                nawigacja.PopRequested += Przejscie;
+                nawigacja.PopToRootRequested += Przejscie;
             });
+        }
+
+        private void Przejscie(object sender, NavigationRequestedEventArgs e)
+        {
+            var koniec = new TaskCompletionSource<bool>();
+            Watek.Post(_ => koniec.SetResult(true), null);
+            e.Task = koniec.Task;
         }
 
         public NavigationPage Nawigacja => (NavigationPage)App.MainPage;
