@@ -111,7 +111,7 @@ namespace FormsHost
                 switch (e)
                 {
                     case Label l: s.AppendLine($"label{nazwa}: {l.Text}"); break;
-                    case Entry en: s.AppendLine($"entry{nazwa}: " + (string.IsNullOrEmpty(en.Text) ? $"({en.Placeholder})" : en.Text)); break;
+                    case Entry en: s.AppendLine($"entry{nazwa}: " + (string.IsNullOrEmpty(en.Text) ? $"({en.Placeholder})" : en.IsPassword ? new string('*', en.Text.Length) : en.Text)); break;
                     case SearchBar sb: s.AppendLine($"search{nazwa}: " + (string.IsNullOrEmpty(sb.Text) ? $"({sb.Placeholder})" : sb.Text)); break;
                     case Button b: s.AppendLine($"button{nazwa}: [{b.Text}]"); break;
                     case ActivityIndicator a when a.IsRunning: s.AppendLine($"activity{nazwa}: ..."); break;
