@@ -101,7 +101,6 @@ namespace solvavo.Tests
 
         private void Wyslij(int wiersz)
         {
-            Host.Dotknij("Spisy");
             Host.Wiersz("ArkPozycje", wiersz);
             Host.Dotknij("Wyślij");
         }
@@ -120,6 +119,7 @@ namespace solvavo.Tests
             KontoWPanelu();
             DwaArkusze();
             Start();
+            Host.Dotknij("Spisy");
             Wyslij(2);
             Assert.StartsWith("ALERT Sukces: Inwentaryzacja wysłana.", Host.Alerty.Single());
             Assert.IsType<PokazSpisPage>(Host.Strona);
@@ -129,14 +129,19 @@ namespace solvavo.Tests
         }
 
         [Fact]
-        public void WysylkaSpisuStandardowegoBezSerweraSklepuKonczySieNiepowodzeniem()
+        public void WysylkaSpisowBezSerweraSklepuKonczySieNiepowodzeniem()
         {
             KontoWPanelu(portSklepu: 1);
             DwaArkusze();
             Start();
+            Host.Dotknij("Spisy");
             Wyslij(2);
             Assert.Equal("ALERT Błąd: Wysyłka inwentaryzacji zakończona niepowodzeniem [OK]", Host.Alerty.Single());
             Assert.IsType<PokazSpisPage>(Host.Strona);
+            Host.Wstecz();
+            Wyslij(1);
+            Assert.Equal("ALERT Błąd: Wysyłka inwentaryzacji zakończona niepowodzeniem [OK]", Host.Alerty.Last());
+            Assert.IsType<SpisAlkPage>(Host.Strona);
         }
 
         [Fact]
@@ -145,6 +150,7 @@ namespace solvavo.Tests
             KontoWPanelu();
             DwaArkusze();
             Start();
+            Host.Dotknij("Spisy");
             Wyslij(1);
             Assert.StartsWith("ALERT Sukces: Inwentaryzacja wysłana.", Host.Alerty.Single());
             Assert.IsType<SpisAlkPage>(Host.Strona);

@@ -162,6 +162,17 @@ namespace solvavo.Tests
         }
 
         [Fact]
+        public void InwentaryzacjaAlkoholiWazyPonownieTeSamaButelke()
+        {
+            OtworzLiczenieAlkoholi(zWaga: true);
+            Host.Waga.Gramy = 850;
+            Skanuj("5900");
+            Host.Waga.Gramy = 1200;
+            Host.Dotknij("Zważ ponownie");
+            Assert.Equal("700 ml", Pole<Label>("lblML").Text);
+        }
+
+        [Fact]
         public void InwentaryzacjaAlkoholiOdmawiaNieznanejIZbytLekkiejButelki()
         {
             OtworzLiczenieAlkoholi(zWaga: true);
@@ -209,6 +220,42 @@ namespace solvavo.Tests
             Host.Przytrzymaj("ArkPozycje", 2, "Usuń spis");
             Assert.Equal(new[] { "Bar | 2026-12-02 10:00:00" }, Wiersze("ArkPozycje"));
             Assert.Empty(Tabela<ArkuszStdClass>());
+        }
+
+        [Fact]
+        public void SpisyUsuwajaArkuszAlkoholiRazemZJegoPozycjami()
+        {
+            SpisyZDwomaArkuszami();
+            Host.Przytrzymaj("ArkPozycje", 1, "Usuń spis");
+            Assert.Equal(new[] { "Sklep | 2026-12-01 10:00:00" }, Wiersze("ArkPozycje"));
+            Assert.Empty(Tabela<ArkuszAlkClass>());
+        }
+
+        [Fact]
+        public void UstawieniaUsuwajaWszystkieArkusze()
+        {
+            SpisyZDwomaArkuszami();
+            Host.Wstecz();
+            Host.Dotknij("...");
+            Host.Dotknij("Usuń wszystkie arkusze");
+            Assert.Equal("ALERT Sukces: Arkusze usunęite [OK]", Host.Alerty.Single());
+            Assert.Empty(Tabela<NazwaArkuszaClass>());
+            Assert.Empty(Tabela<ArkuszStdClass>());
+            Assert.Empty(Tabela<ArkuszAlkClass>());
+        }
+
+        [Fact]
+        public void SpisStandardowyPokazujeIFiltrujeCalyArkusz()
+        {
+            Konto(alko: 1);
+            Dodaj(Arkusz(1, "Sklep", "STD"));
+            Dodaj(Enumerable.Range(1, 11).Select(i => new ArkuszStdClass { Arkusz_NazwaId = 1, Arkusz_ean = "59" + i, Arkusz_nazwa = "Towar " + i, Arkusz_ilosc = 1 }).ToArray());
+            Start();
+            Host.Dotknij("Spisy");
+            Host.Wiersz("ArkPozycje", 1);
+            Assert.Equal(11, Wiersze("ArkPozycje").Count);
+            Host.Wpisz("SearchEAN", "Towar 1");
+            Assert.Equal(new[] { "Towar 11 | 5911 | 1", "Towar 10 | 5910 | 1", "Towar 1 | 591 | 1" }, Wiersze("ArkPozycje"));
         }
 
         [Fact]

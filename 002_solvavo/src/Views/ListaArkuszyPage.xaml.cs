@@ -77,7 +77,7 @@ namespace solvavo.Views
                     // same id, whichever kind the sheet is.
                     connection.Execute("DELETE FROM NazwaArkuszaClass WHERE nazwaArk_Id = ?", arkusz.nazwaArk_Id);
                     connection.Execute("DELETE FROM ArkuszStdClass WHERE Arkusz_NazwaId = ?", arkusz.nazwaArk_Id);
-                    connection.Execute("DELETE FROM ArkuszAlkClass WHERE Arkusz_NazwaId = ?", arkusz.nazwaArk_Id);
+                    connection.Execute("DELETE FROM ArkuszAlkClass WHERE ArkuszAlk_NazwaId = ?", arkusz.nazwaArk_Id);
                 }
             }
             catch

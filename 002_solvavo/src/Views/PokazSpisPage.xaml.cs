@@ -35,9 +35,9 @@ namespace solvavo.Views
                     // Creates the table if it is missing, so the query below does not fail on a
                     // fresh database.
                     conn.CreateTable<ArkuszStdClass>();
-                    // Only the ten newest entries of this sheet are loaded, newest first, so the
-                    // list, the filter and the send check never see older entries.
-                    var query = conn.CreateCommand("select * FROM ArkuszStdClass WHERE Arkusz_NazwaId = ? ORDER BY Arkusz_Id DESC LIMIT 10", wybIDnn);
+                    // The whole sheet is loaded, newest first, for the list, the filter and the send
+                    // check.
+                    var query = conn.CreateCommand("select * FROM ArkuszStdClass WHERE Arkusz_NazwaId = ? ORDER BY Arkusz_Id DESC", wybIDnn);
                     var customer = query.ExecuteQuery<ArkuszStdClass>();
 
                     listaARK = new List<ArkuszStdClass>();
@@ -66,13 +66,12 @@ namespace solvavo.Views
                 conn.CreateTable<ArkuszStdClass>();
                 conn.Execute("DELETE FROM ArkuszStdClass WHERE Arkusz_Id = ?", Arkusz_row.Arkusz_Id);
             }
-            // Reloading after the delete lets an older entry move up into the ten shown.
             dane_listyARK();
         }
 
         void SearchEAN_TextChanged(System.Object sender, Xamarin.Forms.TextChangedEventArgs e)
         {
-            // Filters the loaded ten in memory without querying the database; the match is
+            // Filters the loaded entries in memory without querying the database; the match is
             // case-sensitive.
             ArkPozycje.ItemsSource = listaARK.Where(s => s.Arkusz_ean.Contains(e.NewTextValue) || s.Arkusz_nazwa.Contains(e.NewTextValue));
         }

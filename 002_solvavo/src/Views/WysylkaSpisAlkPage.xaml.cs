@@ -42,7 +42,7 @@ namespace solvavo.Views
             // A one-second pause lets the page show the spinner before the database work starts.
             await Task.Delay(1000);
             // Not awaited, and it runs synchronous database calls, so the UI thread blocks while
-            // the upload runs and exceptions escape the async void.
+            // the upload runs.
             exportdanych();
         }
 
@@ -105,66 +105,75 @@ namespace solvavo.Views
 
         private async void exportdanych()
         {
-            int aNr = 0;
-            MySqlConnection connR = new MySqlConnection(PolaczeniezBazaSql);
-            connR.Open();
-            MySqlCommand zapytanieNR = new MySqlCommand("SELECT nr_nr from nr WHERE nr_id=1", connR);
-            MySqlDataReader drNR = zapytanieNR.ExecuteReader();
-            while (drNR.Read())
+            try
             {
-                // Convert.ToInt16 throws OverflowException if nr_nr exceeds 32767. Only the last
-                // row read is kept, and if no row exists the count stays 0, so the sheet becomes
-                // number 1.
-                aNr = Convert.ToInt16(drNR["nr_nr"]);
-            }
-
-            // Next sequence number, e.g. stored 41 gives 41 + 1 = 42. It is written back only
-            // after all inserts succeed, so a failure partway leaves spis rows under a number that
-            // will be issued again.
-            aNr = aNr + 1;
-            // The reader must be closed before connR runs the INSERT commands, because a MySQL
-            // connection allows only one open reader at a time.
-            drNR.Close();
-            using (var conn = new SQLiteConnection(App.DatabaseLocation))
-            {
-                conn.CreateTable<ArkuszAlkClass>();
-                // wysylID is an int, so joining it into the SQL text cannot inject anything. An
-                // empty sheet still gets a header row and uses up a number.
-                List<ArkuszAlkClass> resultsA = conn.Query<ArkuszAlkClass>("SELECT * FROM ArkuszAlkClass WHERE ArkuszAlk_NazwaId = " + wysylID.ToString());
-
-                foreach (var item in resultsA)
+                int aNr = 0;
+                MySqlConnection connR = new MySqlConnection(PolaczeniezBazaSql);
+                connR.Open();
+                MySqlCommand zapytanieNR = new MySqlCommand("SELECT nr_nr from nr WHERE nr_id=1", connR);
+                MySqlDataReader drNR = zapytanieNR.ExecuteReader();
+                while (drNR.Read())
                 {
-                    string aEAN = item.ArkuszAlk_ean;
-                    string aNazwa = item.ArkuszAlk_nazwa;
-                    int aLitry = item.ArkuszAlk_litry;
-                    int aPelne = item.ArkuszAlk_pelne;
-
-                    MySqlCommand InsSpis = connR.CreateCommand();
-                    InsSpis.CommandText = "INSERT INTO spis (spis_nr, spis_ean, spis_nazwa, spis_litry, spis_pelne) VALUES(?snr, ?sea, ?sna, ?sli, ?spe)";
-                    InsSpis.Parameters.Add(new MySqlParameter("snr", aNr));
-                    InsSpis.Parameters.Add(new MySqlParameter("sea", aEAN));
-                    InsSpis.Parameters.Add(new MySqlParameter("sna", aNazwa));
-                    InsSpis.Parameters.Add(new MySqlParameter("sli", aLitry));
-                    InsSpis.Parameters.Add(new MySqlParameter("spe", aPelne));
-                    InsSpis.ExecuteNonQuery();
+                    // Convert.ToInt16 throws OverflowException if nr_nr exceeds 32767. Only the last
+                    // row read is kept, and if no row exists the count stays 0, so the sheet becomes
+                    // number 1.
+                    aNr = Convert.ToInt16(drNR["nr_nr"]);
                 }
+
+                // Next sequence number, e.g. stored 41 gives 41 + 1 = 42. It is written back only
+                // after all inserts succeed, so a failure partway leaves spis rows under a number that
+                // will be issued again.
+                aNr = aNr + 1;
+                // The reader must be closed before connR runs the INSERT commands, because a MySQL
+                // connection allows only one open reader at a time.
+                drNR.Close();
+                using (var conn = new SQLiteConnection(App.DatabaseLocation))
+                {
+                    conn.CreateTable<ArkuszAlkClass>();
+                    // wysylID is an int, so joining it into the SQL text cannot inject anything. An
+                    // empty sheet still gets a header row and uses up a number.
+                    List<ArkuszAlkClass> resultsA = conn.Query<ArkuszAlkClass>("SELECT * FROM ArkuszAlkClass WHERE ArkuszAlk_NazwaId = " + wysylID.ToString());
+
+                    foreach (var item in resultsA)
+                    {
+                        string aEAN = item.ArkuszAlk_ean;
+                        string aNazwa = item.ArkuszAlk_nazwa;
+                        int aLitry = item.ArkuszAlk_litry;
+                        int aPelne = item.ArkuszAlk_pelne;
+
+                        MySqlCommand InsSpis = connR.CreateCommand();
+                        InsSpis.CommandText = "INSERT INTO spis (spis_nr, spis_ean, spis_nazwa, spis_litry, spis_pelne) VALUES(?snr, ?sea, ?sna, ?sli, ?spe)";
+                        InsSpis.Parameters.Add(new MySqlParameter("snr", aNr));
+                        InsSpis.Parameters.Add(new MySqlParameter("sea", aEAN));
+                        InsSpis.Parameters.Add(new MySqlParameter("sna", aNazwa));
+                        InsSpis.Parameters.Add(new MySqlParameter("sli", aLitry));
+                        InsSpis.Parameters.Add(new MySqlParameter("spe", aPelne));
+                        InsSpis.ExecuteNonQuery();
+                    }
+                }
+
+                MySqlCommand InsNaglSpis = connR.CreateCommand();
+                InsNaglSpis.CommandText = "INSERT INTO spis_nr (spisnr_nr, spisnr_nazwa, spisnr_rodzaj) VALUES(?stn, ?stna, ?stnr)";
+                InsNaglSpis.Parameters.Add(new MySqlParameter("stn", aNr));
+                InsNaglSpis.Parameters.Add(new MySqlParameter("stna", wysNazwa));
+                // Kind code 2 marks the header as an alcohol sheet.
+                InsNaglSpis.Parameters.Add(new MySqlParameter("stnr", 2));
+                InsNaglSpis.ExecuteNonQuery();
+
+                MySqlCommand updNr = new MySqlCommand("UPDATE nr set nr_nr="+ aNr.ToString() + " WHERE nr_id=1  ", connR);
+                updNr.ExecuteNonQuery();
+                connR.Close();
+
+                kolko.IsRunning = false;
+                await DisplayAlert("Sukces", "Inwentaryzacja wysłana. Sprawdź w panelu X-STOCK czy inwentaryzacja przeniosła się poprawnie. Jeżeli tak możesz usunąć spis z urządzenia.", "OK");
+                await Navigation.PopAsync();
             }
-
-            MySqlCommand InsNaglSpis = connR.CreateCommand();
-            InsNaglSpis.CommandText = "INSERT INTO spis_nr (spisnr_nr, spisnr_nazwa, spisnr_rodzaj) VALUES(?stn, ?stna, ?stnr)";
-            InsNaglSpis.Parameters.Add(new MySqlParameter("stn", aNr));
-            InsNaglSpis.Parameters.Add(new MySqlParameter("stna", wysNazwa));
-            // Kind code 2 marks the header as an alcohol sheet.
-            InsNaglSpis.Parameters.Add(new MySqlParameter("stnr", 2));
-            InsNaglSpis.ExecuteNonQuery();
-
-            MySqlCommand updNr = new MySqlCommand("UPDATE nr set nr_nr="+ aNr.ToString() + " WHERE nr_id=1  ", connR);
-            updNr.ExecuteNonQuery();
-            connR.Close();
-
-            kolko.IsRunning = false;
-            await DisplayAlert("Sukces", "Inwentaryzacja wysłana. Sprawdź w panelu X-STOCK czy inwentaryzacja przeniosła się poprawnie. Jeżeli tak możesz usunąć spis z urządzenia.", "OK");
-            await Navigation.PopAsync();
+            catch
+            {
+                kolko.IsRunning = false;
+                await DisplayAlert("Błąd", "Wysyłka inwentaryzacji zakończona niepowodzeniem", "OK");
+                await Navigation.PopAsync();
+            }
         }
     }
 }
