@@ -51,9 +51,7 @@ namespace solvavo.Tests
 
         protected T Pole<T>(string nazwa) where T : Element => Host.Strona.FindByName<T>(nazwa);
 
-        protected List<string> Wiersze(string lista) => Host.Ekran().Split('\n')
-            .SkipWhile(l => !l.StartsWith("list " + lista + ":")).Skip(1).TakeWhile(l => l.StartsWith("  "))
-            .Select(l => l.Substring(l.IndexOf(". ") + 2).TrimEnd('\r')).ToList();
+        protected List<string> Wiersze(string lista) => Host.Wiersze(Pole<ListView>(lista)).Select(Host.TekstWiersza).ToList();
 
         public void Dispose() => File.Delete(Baza);
     }

@@ -95,7 +95,7 @@ namespace FormsHost
 
         public static IList<Cell> Wiersze(ListView lista) => ((ITemplatedItemsView<Cell>)lista).TemplatedItems.Cast<Cell>().ToList();
 
-        private static string TekstWiersza(Cell komorka)
+        public static string TekstWiersza(Cell komorka)
         {
             if (komorka is TextCell t) return t.Text + " | " + t.Detail;
             return string.Join(" | ", Widoczne(((ViewCell)komorka).View).OfType<Label>().Select(l => l.Text));
