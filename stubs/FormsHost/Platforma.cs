@@ -65,7 +65,11 @@ namespace FormsHost
             Task.Delay(interval).ContinueWith(_ => host.Watek.Post(s => { if (callback()) StartTimer(interval, callback); }, null));
         }
 
-        public void OpenUriAction(Uri uri) => host.OtwarteAdresy.Add(uri);
+        public void OpenUriAction(Uri uri)
+        {
+            host.OtwarteAdresy.Add(uri);
+            host.NaAlert?.Invoke("OPEN " + uri);
+        }
 
         public Assembly[] GetAssemblies() => AppDomain.CurrentDomain.GetAssemblies();
 
