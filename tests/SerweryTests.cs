@@ -107,10 +107,10 @@ namespace solvavo.Tests
 
         private void DwaArkusze()
         {
-            Dodaj(new NazwaArkuszaClass { nazwaArk_Id = 1, nazwaArk_Nazwa = "Sklep", nazwaArk_Rodzaj = "STD", nazwaArk_Data = "2026-12-01 10:00:00" },
-                new NazwaArkuszaClass { nazwaArk_Id = 2, nazwaArk_Nazwa = "Bar", nazwaArk_Rodzaj = "ALK", nazwaArk_Data = "2026-12-02 10:00:00" });
-            Dodaj(new ArkuszStdClass { Arkusz_NazwaId = 1, Arkusz_ean = "5901", Arkusz_nazwa = "Cola", Arkusz_ilosc = 3, Arkusz_cena = "3.50" });
-            Dodaj(new ArkuszAlkClass { ArkuszAlk_NazwaId = 2, ArkuszAlk_ean = "5900", ArkuszAlk_nazwa = "Wódka", ArkuszAlk_litry = 1750, ArkuszAlk_pelne = 2 });
+            Dodaj(new NazwaArkuszaClass { nazwaArk_Id = 1, nazwaArk_Nazwa = "Magazyn grudzień", nazwaArk_Rodzaj = "STD", nazwaArk_Data = "2026-12-01 10:00:00" },
+                new NazwaArkuszaClass { nazwaArk_Id = 2, nazwaArk_Nazwa = "Bar główny", nazwaArk_Rodzaj = "ALK", nazwaArk_Data = "2026-12-02 10:00:00" });
+            Dodaj(new ArkuszStdClass { Arkusz_NazwaId = 1, Arkusz_ean = "5901", Arkusz_nazwa = "Żurek", Arkusz_ilosc = 3, Arkusz_cena = "3.50" });
+            Dodaj(new ArkuszAlkClass { ArkuszAlk_NazwaId = 2, ArkuszAlk_ean = "5900", ArkuszAlk_nazwa = "Żubrówka 0,7", ArkuszAlk_litry = 1750, ArkuszAlk_pelne = 2 });
         }
 
         [Fact]
@@ -123,8 +123,8 @@ namespace solvavo.Tests
             Wyslij(2);
             Assert.StartsWith("ALERT Sukces: Inwentaryzacja wysłana.", Host.Alerty.Single());
             Assert.IsType<PokazSpisPage>(Host.Strona);
-            Assert.Equal("42|5901|Cola|3|3.50|1", Sql("sklep", "SELECT GROUP_CONCAT(CONCAT_WS('|', spisSTD_nr, spisSTD_ean, spisSTD_nazwa, spisSTD_ilosc, spisSTD_cena, spisSTD_spisID)) FROM spisSTD"));
-            Assert.Equal("42|Sklep|1", Sql("sklep", "SELECT GROUP_CONCAT(CONCAT_WS('|', spisnr_nr, spisnr_nazwa, spisnr_rodzaj)) FROM spis_nr"));
+            Assert.Equal("42|5901|Żurek|3|3.50|1", Sql("sklep", "SELECT GROUP_CONCAT(CONCAT_WS('|', spisSTD_nr, spisSTD_ean, spisSTD_nazwa, spisSTD_ilosc, spisSTD_cena, spisSTD_spisID)) FROM spisSTD"));
+            Assert.Equal("42|Magazyn grudzień|1", Sql("sklep", "SELECT GROUP_CONCAT(CONCAT_WS('|', spisnr_nr, spisnr_nazwa, spisnr_rodzaj)) FROM spis_nr"));
             Assert.Equal(42, Convert.ToInt32(Sql("sklep", "SELECT nr_nr FROM nr WHERE nr_id = 1")));
         }
 
@@ -154,8 +154,8 @@ namespace solvavo.Tests
             Wyslij(1);
             Assert.StartsWith("ALERT Sukces: Inwentaryzacja wysłana.", Host.Alerty.Single());
             Assert.IsType<SpisAlkPage>(Host.Strona);
-            Assert.Equal("42|5900|Wódka|1750|2", Sql("sklep", "SELECT GROUP_CONCAT(CONCAT_WS('|', spis_nr, spis_ean, spis_nazwa, spis_litry, spis_pelne)) FROM spis"));
-            Assert.Equal("42|Bar|2", Sql("sklep", "SELECT GROUP_CONCAT(CONCAT_WS('|', spisnr_nr, spisnr_nazwa, spisnr_rodzaj)) FROM spis_nr"));
+            Assert.Equal("42|5900|Żubrówka 0,7|1750|2", Sql("sklep", "SELECT GROUP_CONCAT(CONCAT_WS('|', spis_nr, spis_ean, spis_nazwa, spis_litry, spis_pelne)) FROM spis"));
+            Assert.Equal("42|Bar główny|2", Sql("sklep", "SELECT GROUP_CONCAT(CONCAT_WS('|', spisnr_nr, spisnr_nazwa, spisnr_rodzaj)) FROM spis_nr"));
             Assert.Equal(42, Convert.ToInt32(Sql("sklep", "SELECT nr_nr FROM nr WHERE nr_id = 1")));
         }
     }

@@ -11,4 +11,4 @@ CREATE TABLE accounts (
     bazauzyt VARCHAR(64) NOT NULL,
     bazapass VARCHAR(64) NOT NULL,
     bazaport INT NOT NULL DEFAULT 3306
-);
+) DEFAULT CHARSET=utf8mb4;

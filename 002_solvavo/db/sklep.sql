@@ -8,7 +8,7 @@ CREATE TABLE butelki (
     butelki_pelne INT NOT NULL,
     butelki_litry INT NOT NULL,
     butelki_akt TINYINT NOT NULL DEFAULT 1
-);
+) DEFAULT CHARSET=utf8mb4;
 
 CREATE TABLE plu (
     pluid INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
@@ -20,12 +20,12 @@ CREATE TABLE plu (
     stany DECIMAL(12,3) NOT NULL,
     jm VARCHAR(10) NOT NULL,
     akt TINYINT NOT NULL DEFAULT 1
-);
+) DEFAULT CHARSET=utf8mb4;
 
 CREATE TABLE nr (
     nr_id INT NOT NULL PRIMARY KEY,
     nr_nr INT NOT NULL
-);
+) DEFAULT CHARSET=utf8mb4;
 INSERT INTO nr (nr_id, nr_nr) VALUES (1, 0);
 
 CREATE TABLE spisSTD (
@@ -35,7 +35,7 @@ CREATE TABLE spisSTD (
     spisSTD_ilosc DOUBLE NOT NULL,
     spisSTD_cena VARCHAR(20),
     spisSTD_spisID INT NOT NULL
-);
+) DEFAULT CHARSET=utf8mb4;
 
 CREATE TABLE spis (
     spis_nr INT NOT NULL,
@@ -43,10 +43,10 @@ CREATE TABLE spis (
     spis_nazwa VARCHAR(100),
     spis_litry INT NOT NULL,
     spis_pelne INT NOT NULL
-);
+) DEFAULT CHARSET=utf8mb4;
 
 CREATE TABLE spis_nr (
     spisnr_nr INT NOT NULL,
     spisnr_nazwa VARCHAR(100),
     spisnr_rodzaj INT NOT NULL
-);
+) DEFAULT CHARSET=utf8mb4;
