@@ -24,7 +24,7 @@ namespace FormsHost
         public List<string> Alerty { get; } = new List<string>();
         public List<Uri> OtwarteAdresy { get; } = new List<Uri>();
         public AlertArguments OczekujacyAlert { get; private set; }
-        public Action<string> NaAlert { get; set; }
+        public Action<string> Wypisz { get; set; }
         public App App { get; private set; }
 
         static Host()
@@ -70,7 +70,7 @@ namespace FormsHost
         {
             string tekst = $"ALERT {alert.Title}: {alert.Message} [{string.Join(", ", new[] { alert.Accept, alert.Cancel }.Where(p => p != null))}]";
             Alerty.Add(tekst);
-            NaAlert?.Invoke(tekst);
+            Wypisz?.Invoke(tekst);
             if (alert.Accept == null) alert.SetResult(false);
             else OczekujacyAlert = alert;
         }

@@ -68,7 +68,7 @@ namespace FormsHost
         public void OpenUriAction(Uri uri)
         {
             host.OtwarteAdresy.Add(uri);
-            host.NaAlert?.Invoke("OPEN " + uri);
+            host.Wypisz?.Invoke("OPEN " + uri);
         }
 
         public Assembly[] GetAssemblies() => AppDomain.CurrentDomain.GetAssemblies();

@@ -18,7 +18,7 @@ namespace FormsHost
 
             try
             {
-                var host = new Host(baza) { NaAlert = Console.WriteLine };
+                var host = new Host(baza) { Wypisz = Console.WriteLine };
                 Console.Write(host.Ekran());
                 string linia;
                 while ((linia = Console.ReadLine()) != null)
