@@ -76,7 +76,7 @@ namespace solvavo.Tests
         {
             KontoWPanelu();
             Dodaj(new PluClass { plu_ean = "stary" });
-            Sql("sklep", "INSERT INTO butelki (butelki_ean, butelki_nazwa, butelki_puste, butelki_pelne, butelki_litry, butelki_akt) VALUES ('5900', 'Wódka', 500, 1200, 700, 1), ('5909', 'Stara', 1, 2, 3, 0)");
+            Sql("sklep", "INSERT INTO butelki (butelki_id, butelki_ean, butelki_nazwa, butelki_puste, butelki_pelne, butelki_litry, butelki_akt) VALUES (40000, '5900', 'Wódka', 500, 1200, 700, 1), (40001, '5909', 'Stara', 1, 2, 3, 0)");
             Sql("sklep", "INSERT INTO plu (ean, nrplu, nazwa, cena, cenaz, stany, jm, akt) VALUES ('5901', 12, 'Cola', 3.50, 2.80, 10, 'szt', 1), ('5909', 13, 'Stara', 1, 1, 1, 'szt', 0)");
             Start();
             Host.Dotknij("Aktualizacja towarów");
@@ -89,14 +89,34 @@ namespace solvavo.Tests
             Assert.Equal("3.50", towar.plu_cenas.Replace(',', '.'));
         }
 
+        private void BezTabeli(string tabela, Action akcja)
+        {
+            Sql("sklep", $"RENAME TABLE {tabela} TO {tabela}_stara");
+            try { akcja(); }
+            finally { Sql("sklep", $"RENAME TABLE {tabela}_stara TO {tabela}"); }
+        }
+
         [Fact]
-        public void AktualizacjaBezKontaWPaneluKonczySieNiepowodzeniem()
+        public void AktualizacjaBezKontaWPaneluKonczySieNiepowodzeniemIZostawiaTowary()
         {
             Konto(alko: 1);
+            Dodaj(new PluClass { plu_ean = "stary" });
             Start();
             Host.Dotknij("Aktualizacja towarów");
-            Assert.Equal("ALERT Błąd: Aktualizacja towarów zakończona niepowodzeniem [OK]", Host.Alerty.Single());
+            Assert.Equal(new[] { "ALERT Błąd: Aktualizacja butelek zakończona niepowodzeniem [OK]", "ALERT Błąd: Aktualizacja towarów zakończona niepowodzeniem [OK]" }, Host.Alerty);
             Assert.IsType<MainPage>(Host.Strona);
+            Assert.Equal("stary", Tabela<PluClass>().Single().plu_ean);
+        }
+
+        [Fact]
+        public void AktualizacjaBezTabeliButelekZglaszaBladIWczytujeTowary()
+        {
+            KontoWPanelu();
+            Sql("sklep", "INSERT INTO plu (ean, nrplu, nazwa, cena, cenaz, stany, jm) VALUES ('5901', 12, 'Cola', 3.50, 2.80, 10, 'szt')");
+            Start();
+            BezTabeli("butelki", () => Host.Dotknij("Aktualizacja towarów"));
+            Assert.Equal(new[] { "ALERT Błąd: Aktualizacja butelek zakończona niepowodzeniem [OK]", "ALERT Sukces: Aktualizacja towarów zakończona pozytywnie [OK]" }, Host.Alerty);
+            Assert.Equal("Cola", Tabela<PluClass>().Single().plu_nazwa);
         }
 
         private void Wyslij(int wiersz)
@@ -126,6 +146,21 @@ namespace solvavo.Tests
             Assert.Equal("42|5901|Żurek|3|3.50|1", Sql("sklep", "SELECT GROUP_CONCAT(CONCAT_WS('|', spisSTD_nr, spisSTD_ean, spisSTD_nazwa, spisSTD_ilosc, spisSTD_cena, spisSTD_spisID)) FROM spisSTD"));
             Assert.Equal("42|Magazyn grudzień|1", Sql("sklep", "SELECT GROUP_CONCAT(CONCAT_WS('|', spisnr_nr, spisnr_nazwa, spisnr_rodzaj)) FROM spis_nr"));
             Assert.Equal(42, Convert.ToInt32(Sql("sklep", "SELECT nr_nr FROM nr WHERE nr_id = 1")));
+        }
+
+        [Fact]
+        public void WysylkaPrzerwanaNieZostawiaWierszyANumerWracaDoKolejnej()
+        {
+            KontoWPanelu();
+            DwaArkusze();
+            Start();
+            Host.Dotknij("Spisy");
+            BezTabeli("spis_nr", () => Wyslij(2));
+            Assert.Equal("ALERT Błąd: Wysyłka inwentaryzacji zakończona niepowodzeniem [OK]", Host.Alerty.Single());
+            Assert.Equal(0L, Convert.ToInt64(Sql("sklep", "SELECT COUNT(*) FROM spisSTD")));
+            Host.Wstecz();
+            Wyslij(2);
+            Assert.Equal("42|42", Sql("sklep", "SELECT CONCAT(MAX(spisSTD_nr), '|', (SELECT nr_nr FROM nr)) FROM spisSTD"));
         }
 
         [Fact]

@@ -98,6 +98,18 @@ namespace solvavo.Tests
 
             Host.Przytrzymaj("ArkPozycje", 1, "Usuń Pozycję");
             Assert.Equal(new[] { "Cola | 5901 | 3" }, Wiersze("ArkPozycje"));
+
+            // A code typed while a product is pending is looked up once the pending one is added.
+            Host.Wpisz("entryEAN", "5901");
+            Host.Zatwierdz("entryEAN");
+            Host.Wpisz("entryEANwpisz", "5902");
+            Host.Zatwierdz("entryEANwpisz");
+            Assert.Equal("Woda", Pole<Label>("lblNazwa").Text);
+            Assert.DoesNotContain("lblIloscSpisana", Host.Ekran());
+            Host.Wpisz("entryILOSC", "x");
+            Host.Dotknij("Dodaj");
+            Assert.Equal("ALERT Błąd: Pozycja nie została zapisana. Sprawdź ilość. [OK]", Host.Alerty.Last());
+            Assert.Equal(new[] { "Cola | 5901 | 4" }, Wiersze("ArkPozycje"));
             Host.Dotknij("Pokaż spis");
             Assert.IsType<PokazSpisPage>(Host.Strona);
         }
@@ -182,6 +194,10 @@ namespace solvavo.Tests
             Skanuj("5900");
             Assert.Equal("ALERT Błąd ważenia: Butelka pusta lub złe dane o butelce. [OK]", Host.Alerty.Last());
             Assert.Equal("0 ml", Pole<Label>("lblML").Text);
+            // An unknown code after a known bottle is not weighed as that bottle.
+            Skanuj("1234");
+            Assert.StartsWith("ALERT Brak towaru: Brak towaru o takim kodzie EAN.", Host.Alerty.Last());
+            Assert.DoesNotContain("btnDalej", Host.Ekran());
         }
 
         [Fact]
@@ -191,6 +207,18 @@ namespace solvavo.Tests
             Skanuj("5900", "2");
             Assert.Equal((1400, 2), Tabela<ArkuszAlkClass>().Select(w => (w.ArkuszAlk_litry, w.ArkuszAlk_pelne)).Single());
             Assert.Empty(Host.Alerty);
+
+            Skanuj("1234");
+            Assert.StartsWith("ALERT Brak towaru: Brak towaru o takim kodzie EAN.", Host.Alerty.Last());
+            Assert.DoesNotContain("btnDalej", Host.Ekran());
+            Skanuj("5900", "x");
+            Assert.Equal("ALERT Błąd: Pozycja nie została zapisana. Sprawdź ilość. [OK]", Host.Alerty.Last());
+
+            // Deleting the sheet takes its entries along, also where no standard sheet was counted.
+            Host.Wstecz();
+            Host.Wstecz();
+            Host.Przytrzymaj("ArkPozycje", 1, "Usuń spis");
+            Assert.Empty(Tabela<ArkuszAlkClass>());
         }
 
         private void SpisyZDwomaArkuszami()
@@ -225,7 +253,12 @@ namespace solvavo.Tests
         [Fact]
         public void SpisyUsuwajaArkuszAlkoholiRazemZJegoPozycjami()
         {
-            SpisyZDwomaArkuszami();
+            // A phone where no standard sheet has been counted yet.
+            Konto(alko: 1);
+            Dodaj(Arkusz(1, "Sklep", "STD"), Arkusz(2, "Bar", "ALK"));
+            Dodaj(new ArkuszAlkClass { ArkuszAlk_NazwaId = 2, ArkuszAlk_ean = "5900", ArkuszAlk_nazwa = "Wódka", ArkuszAlk_litry = 1750 });
+            Start();
+            Host.Dotknij("Spisy");
             Host.Przytrzymaj("ArkPozycje", 1, "Usuń spis");
             Assert.Equal(new[] { "Sklep | 2026-12-01 10:00:00" }, Wiersze("ArkPozycje"));
             Assert.Empty(Tabela<ArkuszAlkClass>());
@@ -270,6 +303,11 @@ namespace solvavo.Tests
 
             Host.Przytrzymaj("ArkPozycje", 1, "Usuń Pozycję");
             Assert.Equal(new[] { "Woda | 5902 | 1" }, Wiersze("ArkPozycje"));
+            // A sheet emptied here is not sent.
+            Host.Przytrzymaj("ArkPozycje", 1, "Usuń Pozycję");
+            Host.Dotknij("Wyślij");
+            Assert.Empty(Host.Alerty);
+            Assert.IsType<PokazSpisPage>(Host.Strona);
             Host.Dotknij("Usuń spis");
             Host.Odpowiedz(false);
             Assert.IsType<PokazSpisPage>(Host.Strona);

@@ -85,6 +85,8 @@ namespace solvavo.Views
         {
             try
             {
+                var SQLconnOP = new MySqlConnection(PolaczeniezBazaSql);
+                SQLconnOP.Open();
 
                 using (SQLite.SQLiteConnection conn = new SQLite.SQLiteConnection(App.DatabaseLocation, true))
                 {
@@ -95,18 +97,16 @@ namespace solvavo.Views
                     conn.CreateTable<PluClass>();
                 }
 
-                var SQLconnOP = new MySqlConnection(PolaczeniezBazaSql);
-                SQLconnOP.Open();
                 var zapytanieOP = new MySqlCommand("SELECT * from butelki WHERE butelki_akt=1 ", SQLconnOP);
                 var drOP = zapytanieOP.ExecuteReader();
                 while (drOP.Read())
                 {
-                    int butelki_idN = Convert.ToInt16(drOP["butelki_id"]);
+                    int butelki_idN = Convert.ToInt32(drOP["butelki_id"]);
                     string butelki_eanN = Convert.ToString(drOP["butelki_ean"]);
                     string butelki_nazwaN = Convert.ToString(drOP["butelki_nazwa"]);
-                    int butelki_pusteN = Convert.ToInt16(drOP["butelki_puste"]);
-                    int butelki_pelneN = Convert.ToInt16(drOP["butelki_pelne"]);
-                    int butelki_litryN = Convert.ToInt16(drOP["butelki_litry"]);
+                    int butelki_pusteN = Convert.ToInt32(drOP["butelki_puste"]);
+                    int butelki_pelneN = Convert.ToInt32(drOP["butelki_pelne"]);
+                    int butelki_litryN = Convert.ToInt32(drOP["butelki_litry"]);
                     ButelkiClass postDane = new ButelkiClass
                     {
                         butelki_Id = butelki_idN,
@@ -128,7 +128,7 @@ namespace solvavo.Views
             }
             catch
             {
-
+                await DisplayAlert("Błąd", "Aktualizacja butelek zakończona niepowodzeniem", "OK");
             }
 
             try

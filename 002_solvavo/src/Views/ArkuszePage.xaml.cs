@@ -184,9 +184,11 @@ namespace solvavo.Views
                 {
 
                     conn.Execute("DELETE FROM NazwaArkuszaClass WHERE nazwaArk_Id = ?", arktoUsun.nazwaArk_Id.ToString());
-                    // Entries are deleted by Arkusz_NazwaId, so no ArkuszStdClass rows stay behind
-                    // for the removed sheet.
+                    // Entries of both kinds are deleted by the sheet's id, so none stay behind for
+                    // the removed sheet.
+                    conn.CreateTable<ArkuszStdClass>();
                     conn.Execute("DELETE FROM ArkuszStdClass WHERE Arkusz_NazwaId = ?", arktoUsun.nazwaArk_Id.ToString());
+                    conn.Execute("DELETE FROM ArkuszAlkClass WHERE ArkuszAlk_NazwaId = ?", arktoUsun.nazwaArk_Id.ToString());
 
 
                 }

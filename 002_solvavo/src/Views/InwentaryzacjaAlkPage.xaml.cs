@@ -128,10 +128,14 @@ namespace solvavo.Views
                     await DisplayAlert("Brak towaru", "Brak towaru o takim kodzie EAN. Dodaj kod i wykonaj Aktualizację towarów. Dane inwentaryzacyjne nie zostaną utracone", "OK");
                 }
             }
-            else
+            else if (butelkaID > 0)
             {
                 entryIlosc.IsVisible = true;
                 btnDalej.IsVisible = true;
+            }
+            else
+            {
+                await DisplayAlert("Brak towaru", "Brak towaru o takim kodzie EAN. Dodaj kod i wykonaj Aktualizację towarów. Dane inwentaryzacyjne nie zostaną utracone", "OK");
             }
         }
 
@@ -165,8 +169,9 @@ namespace solvavo.Views
         private void entryEAN_Completed(object sender, System.EventArgs e)
         {
             // Clears the previous bottle's result so a failed weighing cannot carry an old volume
-            // into the next save.
+            // into the next save, and its id so an unknown code is not taken for it.
             zostalo = 0;
+            butelkaID = 0;
             entryIlosc.Text = string.Empty;
             entryIlosc.IsVisible = false;
             btnDalej.IsVisible = false;
@@ -211,13 +216,13 @@ namespace solvavo.Views
             return;
         }
 
-        private void btnDalej_Clicked(object sender, System.EventArgs e)
+        private async void btnDalej_Clicked(object sender, System.EventArgs e)
         {
             try
             {
                 int ilosc = 0;
                 // An empty count means no full bottles. A non-numeric value, or one beyond the
-                // Int16 range, throws and the whole save is silently abandoned.
+                // Int16 range, throws: nothing is saved and an error is shown.
                 if (entryIlosc.Text != "")
                 {
                     ilosc = Convert.ToInt16(entryIlosc.Text);
@@ -250,9 +255,8 @@ namespace solvavo.Views
                     }
                     int resultml2 = resultml + mililitryo;
                     int resultilosc = ilosc + butelkio;
-                    // The update branch is chosen only when the stored millilitres are positive;
-                    // an existing row with zero millilitres gets a new row inserted beside it.
-                    if (mililitryo > 0)
+                    // An existing row for this code is updated; only a new code gets a new row.
+                    if (result.Count > 0)
                     {
                         conn.Execute("UPDATE ArkuszAlkClass SET ArkuszAlk_litry = ?, ArkuszAlk_pelne = ? WHERE ArkuszAlk_NazwaId = " + AAwybID
                             + " AND ArkuszAlk_ean = ?",
@@ -285,7 +289,10 @@ namespace solvavo.Views
                 mililitryo = 0;
                 butelkio = 0;
             }
-            catch { }
+            catch
+            {
+                await DisplayAlert("Błąd", "Pozycja nie została zapisana. Sprawdź ilość.", "OK");
+            }
         }
     }
 }

@@ -81,8 +81,11 @@ namespace solvavo.Views
         private void entryEAN_Completed(object sender, System.EventArgs e)
         {
             // Commits the quantity pending for the previous product before the fields are reset,
-            // so scanning the next code also saves the last entry.
+            // so scanning the next code also saves the last entry. Dodaj clears the typed code,
+            // so it is put back for the lookup.
+            string wpisanyKod = entryEANwpisz.Text;
             Dodaj();
+            entryEANwpisz.Text = wpisanyKod;
 
             lblNazwa.Text = "Wyszukaj towar";
             lblEAN.Text = string.Empty;
@@ -137,6 +140,11 @@ namespace solvavo.Views
                     txtIloscSpisana.IsVisible = true;
                     lblIloscSpisana.IsVisible = true;
                     lblIloscSpisana.Text = System.Convert.ToString(pluIlosc);
+                }
+                else
+                {
+                    txtIloscSpisana.IsVisible = false;
+                    lblIloscSpisana.IsVisible = false;
                 }
             }
         }
@@ -201,7 +209,9 @@ namespace solvavo.Views
                     dane_listyARK();
                 }
                 catch
-                { }
+                {
+                    DisplayAlert("Błąd", "Pozycja nie została zapisana. Sprawdź ilość.", "OK");
+                }
             }
         }
         #endregion

@@ -76,6 +76,7 @@ namespace solvavo.Views
                     // The sheet row and its counted items in both item tables are removed by the
                     // same id, whichever kind the sheet is.
                     connection.Execute("DELETE FROM NazwaArkuszaClass WHERE nazwaArk_Id = ?", arkusz.nazwaArk_Id);
+                    connection.CreateTable<ArkuszStdClass>();
                     connection.Execute("DELETE FROM ArkuszStdClass WHERE Arkusz_NazwaId = ?", arkusz.nazwaArk_Id);
                     connection.Execute("DELETE FROM ArkuszAlkClass WHERE ArkuszAlk_NazwaId = ?", arkusz.nazwaArk_Id);
                 }

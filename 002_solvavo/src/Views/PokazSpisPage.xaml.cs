@@ -41,6 +41,7 @@ namespace solvavo.Views
                     var customer = query.ExecuteQuery<ArkuszStdClass>();
 
                     listaARK = new List<ArkuszStdClass>();
+                    test = 0;
                     foreach (ArkuszStdClass client in customer)
                     {
                         // Ends as the Id of the last, oldest loaded entry and stays 0 when the

@@ -105,24 +105,26 @@ namespace solvavo.Views
 
         private async void exportdanych()
         {
+            MySqlConnection connR = null;
             try
             {
                 int aNr = 0;
-                MySqlConnection connR = new MySqlConnection(PolaczeniezBazaSql);
+                connR = new MySqlConnection(PolaczeniezBazaSql);
                 connR.Open();
-                MySqlCommand zapytanieNR = new MySqlCommand("SELECT nr_nr from nr WHERE nr_id=1", connR);
+                // The number is read, used and raised in one serializable transaction, so a failure
+                // leaves no rows and two devices sending at once cannot get the same number.
+                MySqlTransaction transakcja = connR.BeginTransaction(System.Data.IsolationLevel.Serializable);
+                MySqlCommand zapytanieNR = new MySqlCommand("SELECT nr_nr from nr WHERE nr_id=1", connR, transakcja);
                 MySqlDataReader drNR = zapytanieNR.ExecuteReader();
                 while (drNR.Read())
                 {
-                    // Convert.ToInt16 throws OverflowException if nr_nr exceeds 32767. Only the last
-                    // row read is kept, and if no row exists the count stays 0, so the sheet becomes
-                    // number 1.
-                    aNr = Convert.ToInt16(drNR["nr_nr"]);
+                    // Only the last row read is kept, and if no row exists the count stays 0, so the
+                    // sheet becomes number 1.
+                    aNr = Convert.ToInt32(drNR["nr_nr"]);
                 }
 
-                // Next sequence number, e.g. stored 41 gives 41 + 1 = 42. It is written back only
-                // after all inserts succeed, so a failure partway leaves spis rows under a number that
-                // will be issued again.
+                // Next sequence number, e.g. stored 41 gives 41 + 1 = 42. It is written back after
+                // all inserts succeed, and a failure partway rolls the spis rows back.
                 aNr = aNr + 1;
                 // The reader must be closed before connR runs the INSERT commands, because a MySQL
                 // connection allows only one open reader at a time.
@@ -142,6 +144,7 @@ namespace solvavo.Views
                         int aPelne = item.ArkuszAlk_pelne;
 
                         MySqlCommand InsSpis = connR.CreateCommand();
+                        InsSpis.Transaction = transakcja;
                         InsSpis.CommandText = "INSERT INTO spis (spis_nr, spis_ean, spis_nazwa, spis_litry, spis_pelne) VALUES(?snr, ?sea, ?sna, ?sli, ?spe)";
                         InsSpis.Parameters.Add(new MySqlParameter("snr", aNr));
                         InsSpis.Parameters.Add(new MySqlParameter("sea", aEAN));
@@ -153,6 +156,7 @@ namespace solvavo.Views
                 }
 
                 MySqlCommand InsNaglSpis = connR.CreateCommand();
+                InsNaglSpis.Transaction = transakcja;
                 InsNaglSpis.CommandText = "INSERT INTO spis_nr (spisnr_nr, spisnr_nazwa, spisnr_rodzaj) VALUES(?stn, ?stna, ?stnr)";
                 InsNaglSpis.Parameters.Add(new MySqlParameter("stn", aNr));
                 InsNaglSpis.Parameters.Add(new MySqlParameter("stna", wysNazwa));
@@ -160,8 +164,9 @@ namespace solvavo.Views
                 InsNaglSpis.Parameters.Add(new MySqlParameter("stnr", 2));
                 InsNaglSpis.ExecuteNonQuery();
 
-                MySqlCommand updNr = new MySqlCommand("UPDATE nr set nr_nr="+ aNr.ToString() + " WHERE nr_id=1  ", connR);
+                MySqlCommand updNr = new MySqlCommand("UPDATE nr set nr_nr="+ aNr.ToString() + " WHERE nr_id=1  ", connR, transakcja);
                 updNr.ExecuteNonQuery();
+                transakcja.Commit();
                 connR.Close();
 
                 kolko.IsRunning = false;
@@ -170,6 +175,7 @@ namespace solvavo.Views
             }
             catch
             {
+                connR?.Close();
                 kolko.IsRunning = false;
                 await DisplayAlert("Błąd", "Wysyłka inwentaryzacji zakończona niepowodzeniem", "OK");
                 await Navigation.PopAsync();

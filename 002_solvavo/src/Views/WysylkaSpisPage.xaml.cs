@@ -86,17 +86,20 @@ namespace solvavo.Views
     private async void exportdanych()
             {
                 int nNr=0;
-                // pobieranie aktulanego NR transakcji i dodawanie jednego
+                MySqlConnection SQLconnOP = null;
+                // pobieranie aktulanego NR transakcji i dodawanie jednego; całość w jednej transakcji,
+                // więc błąd nie zostawia wierszy, a dwa urządzenia nie dostaną tego samego numeru
                 try
                 {
-                MySqlConnection SQLconnOP = new MySqlConnection(WysylkaSpisPage.PolaczeniezBazaSql);
+                SQLconnOP = new MySqlConnection(WysylkaSpisPage.PolaczeniezBazaSql);
                 SQLconnOP.Open();
-                MySqlCommand zapytanieNR = new MySqlCommand("SELECT nr_nr from nr WHERE nr_id=1", SQLconnOP);
+                MySqlTransaction transakcja = SQLconnOP.BeginTransaction(System.Data.IsolationLevel.Serializable);
+                MySqlCommand zapytanieNR = new MySqlCommand("SELECT nr_nr from nr WHERE nr_id=1", SQLconnOP, transakcja);
 
                 MySqlDataReader drNR = zapytanieNR.ExecuteReader();
                 while (drNR.Read())
                 {
-                    nNr = Convert.ToInt16(drNR["nr_nr"]);
+                    nNr = Convert.ToInt32(drNR["nr_nr"]);
                 }
                 nNr = nNr + 1;
                 
@@ -119,7 +122,7 @@ namespace solvavo.Views
 
 
 
-                MySqlCommand cc = new MySqlCommand("INSERT INTO spisSTD (spisSTD_nr, spisSTD_ean, spisSTD_nazwa, spisSTD_ilosc, spisSTD_cena, spisSTD_spisID) VALUES(?snr, ?sea, ?sna, ?sil, ?sic, ?sws)", SQLconnOP);
+                MySqlCommand cc = new MySqlCommand("INSERT INTO spisSTD (spisSTD_nr, spisSTD_ean, spisSTD_nazwa, spisSTD_ilosc, spisSTD_cena, spisSTD_spisID) VALUES(?snr, ?sea, ?sna, ?sil, ?sic, ?sws)", SQLconnOP, transakcja);
                 cc.Parameters.Add(new MySqlParameter("snr", nNr));
                 cc.Parameters.Add(new MySqlParameter("sea", aEAN));
                 cc.Parameters.Add(new MySqlParameter("sna", aNazwa));
@@ -130,13 +133,14 @@ namespace solvavo.Views
                 }
 
              }
-                MySqlCommand ct = new MySqlCommand("INSERT INTO spis_nr (spisnr_nr, spisnr_nazwa, spisnr_rodzaj) VALUES(?stn, ?stna, ?stnr)", SQLconnOP);
+                MySqlCommand ct = new MySqlCommand("INSERT INTO spis_nr (spisnr_nr, spisnr_nazwa, spisnr_rodzaj) VALUES(?stn, ?stna, ?stnr)", SQLconnOP, transakcja);
                 ct.Parameters.Add(new MySqlParameter("stn", nNr));
                 ct.Parameters.Add(new MySqlParameter("stna", wybNazwa));
                 ct.Parameters.Add(new MySqlParameter("stnr", 1));
                 ct.ExecuteNonQuery();
-                MySqlCommand cnn = new MySqlCommand("UPDATE nr set nr_nr="+ nNr.ToString() + " WHERE nr_id=1  ", SQLconnOP);
+                MySqlCommand cnn = new MySqlCommand("UPDATE nr set nr_nr="+ nNr.ToString() + " WHERE nr_id=1  ", SQLconnOP, transakcja);
                 cnn.ExecuteNonQuery();
+                transakcja.Commit();
                 SQLconnOP.Close();
                 kolko.IsRunning = false;
                 await DisplayAlert("Sukces", "Inwentaryzacja wysłana. Sprawdź w panelu X-STOCK czy inwentaryzacja przeniosła się poprawnie. Jeżeli tak możesz usunąć spis z urządzenia.", "OK");
@@ -146,6 +150,7 @@ namespace solvavo.Views
             }
             catch
                 {
+                    SQLconnOP?.Close();
                     kolko.IsRunning = false;
                     await DisplayAlert("Błąd", "Wysyłka inwentaryzacji zakończona niepowodzeniem", "OK");
                     await Navigation.PopAsync();
