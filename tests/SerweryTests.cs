@@ -76,7 +76,7 @@ namespace solvavo.Tests
         {
             KontoWPanelu();
             Dodaj(new PluClass { plu_ean = "stary" });
-            Sql("sklep", "INSERT INTO butelki (butelki_id, butelki_ean, butelki_nazwa, butelki_puste, butelki_pelne, butelki_litry, butelki_akt) VALUES (40000, '5900', 'Wódka', 500, 1200, 700, 1), (40001, '5909', 'Stara', 1, 2, 3, 0)");
+            Sql("sklep", "INSERT INTO butelki (butelki_ean, butelki_nazwa, butelki_puste, butelki_pelne, butelki_litry, butelki_akt) VALUES ('5900', 'Wódka', 500, 1200, 700, 1), ('5909', 'Stara', 1, 2, 3, 0)");
             Sql("sklep", "INSERT INTO plu (ean, nrplu, nazwa, cena, cenaz, stany, jm, akt) VALUES ('5901', 12, 'Cola', 3.50, 2.80, 10, 'szt', 1), ('5909', 13, 'Stara', 1, 1, 1, 'szt', 0)");
             Start();
             Host.Dotknij("Aktualizacja towarów");

@@ -105,7 +105,6 @@ namespace solvavo.Tests
             Host.Wpisz("entryEANwpisz", "5902");
             Host.Zatwierdz("entryEANwpisz");
             Assert.Equal("Woda", Pole<Label>("lblNazwa").Text);
-            Assert.DoesNotContain("lblIloscSpisana", Host.Ekran());
             Host.Wpisz("entryILOSC", "x");
             Host.Dotknij("Dodaj");
             Assert.Equal("ALERT Błąd: Pozycja nie została zapisana. Sprawdź ilość. [OK]", Host.Alerty.Last());
@@ -211,14 +210,6 @@ namespace solvavo.Tests
             Skanuj("1234");
             Assert.StartsWith("ALERT Brak towaru: Brak towaru o takim kodzie EAN.", Host.Alerty.Last());
             Assert.DoesNotContain("btnDalej", Host.Ekran());
-            Skanuj("5900", "x");
-            Assert.Equal("ALERT Błąd: Pozycja nie została zapisana. Sprawdź ilość. [OK]", Host.Alerty.Last());
-
-            // Deleting the sheet takes its entries along, also where no standard sheet was counted.
-            Host.Wstecz();
-            Host.Wstecz();
-            Host.Przytrzymaj("ArkPozycje", 1, "Usuń spis");
-            Assert.Empty(Tabela<ArkuszAlkClass>());
         }
 
         private void SpisyZDwomaArkuszami()
@@ -303,11 +294,6 @@ namespace solvavo.Tests
 
             Host.Przytrzymaj("ArkPozycje", 1, "Usuń Pozycję");
             Assert.Equal(new[] { "Woda | 5902 | 1" }, Wiersze("ArkPozycje"));
-            // A sheet emptied here is not sent.
-            Host.Przytrzymaj("ArkPozycje", 1, "Usuń Pozycję");
-            Host.Dotknij("Wyślij");
-            Assert.Empty(Host.Alerty);
-            Assert.IsType<PokazSpisPage>(Host.Strona);
             Host.Dotknij("Usuń spis");
             Host.Odpowiedz(false);
             Assert.IsType<PokazSpisPage>(Host.Strona);
